@@ -57,7 +57,7 @@ public static class ServiceDescriptorRegistrations
   /// requires it.
   /// </summary>
   public static Func<IIocContainer, object> InstanceCreator(
-    ServiceDescriptor serviceDescriptor,
+    this ServiceDescriptor serviceDescriptor,
     ILog log)
     => container
          => RegistrationLog.LogCall
