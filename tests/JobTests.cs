@@ -37,10 +37,10 @@ public class JobTests
     [Fact]
     public void LifetimesKeepSingletonTransientAndScopedObjects()
     {
-        var container = Build(services => services.AddSingleton<Clock>().AddTransient<Unregistered>().AddScoped<IRepo<Clock>, Repo<Clock>>());
+        var container = Build(services => services.AddSingleton<Clock>().AddTransient<IGreeter, Greeter>().AddScoped<IRepo<Clock>, Repo<Clock>>());
 
         Assert.Same(container.Get<Clock>(), container.Get<Clock>());
-        Assert.NotSame(container.Get<Unregistered>(), container.Get<Unregistered>());
+        Assert.NotSame(container.Get<IGreeter>(), container.Get<IGreeter>());
         _accessor.HttpContext = new DefaultHttpContext();
         var inRequest = container.Get<IRepo<Clock>>();
         Assert.Same(inRequest, container.Get<IRepo<Clock>>());
