@@ -30,11 +30,11 @@ public static class RegisterFactoryExtentions {
             .ToArray();
 
         // These are the types the constructor selector treats as resolvable: every registered
-        // service type, IEnumerable<T> for services with more than one descriptor, and
-        // IServiceProvider. Union drops duplicates, so an IServiceProvider already in the
-        // collection appears once.
+        // service type, IEnumerable<T> for each of them, as every group yields a collection
+        // registration, and IServiceProvider. Union drops duplicates, so an IServiceProvider
+        // already in the collection appears once.
         var collectionTypes = groupByServices.Select(group => group.ServiceType).
-            Union(groupByServices.Where(group => group.ServiceDescriptors.Length > 1).Select(group => typeof(IEnumerable<>).MakeGenericType(group.ServiceType))).
+            Union(groupByServices.Select(group => typeof(IEnumerable<>).MakeGenericType(group.ServiceType))).
             Union(new [] { typeof(IServiceProvider) }).
             ToArray();
         var constructorSelector = new SelectConstructorBootstrap(collectionTypes, log);
