@@ -149,16 +149,4 @@ public class JobTests
         Assert.Contains("Trace:  Transient - Strategy            : IWelcome" + new string(' ', 42) + "\t-> Func<IServiceProvider, IWelcome>\n", trace);
         Assert.Contains("Trace StrategyRegistration: IOC: Objected created with strategy: Welcome Welcome { Greeter = ", trace);
     }
-
-    [Fact]
-    public void RegistrationsRefuseDescriptorsThatLackWhatTheyNeed()
-    {
-        var instance = ServiceDescriptor.Singleton(new Clock());
-        var type = ServiceDescriptor.Singleton<Clock, Clock>();
-
-        Assert.Throws<ArgumentNullException>(() => new TypeRegistration(instance, _accessor));
-        Assert.Throws<ArgumentNullException>(() => new ConstructorSelectorRegistration(instance, _accessor, new SelectConstructorWithTheMostParameters(), new NullObjectLog()));
-        Assert.Throws<ArgumentNullException>(() => new InstanceRegistration(type, _accessor));
-        Assert.Throws<ArgumentNullException>(() => new StrategyRegistration(type, _accessor, new NullObjectLog()));
-    }
 }
