@@ -26,8 +26,8 @@ public class CombinationOf : IParameterFilter
 			// Each filter sees a one-element array, so its rule applies to this parameter only. An
 			// empty filter collection rejects every parameter, while an empty parameter list
 			// passes.
-			var @as = _parameterFilters.Any(filter => filter.AreAcceptable(new[] { info }));
-			if (!@as)
+			var accepted = _parameterFilters.Any(filter => filter.AreAcceptable(new[] { info }));
+			if (!accepted)
 			{
 				_log.This(() =>
 						"Rejected because none of the filter accepted the " + info.ParameterType.GetFriendlyName() + " parameter, Filters: " +
@@ -35,7 +35,7 @@ public class CombinationOf : IParameterFilter
 					.Trace();
 			}
 
-			return @as;
+			return accepted;
 		});
 	}
 }

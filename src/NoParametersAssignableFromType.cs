@@ -26,14 +26,14 @@ public class NoParametersAssignableFromType<T> : IParameterFilter
 	{
 		// IsAssignableFrom makes this a subtype test: with T as Delegate, an Action or Func
 		// parameter fails, as does Delegate itself.
-		var @as = !typeof(T).IsAssignableFrom(parameterInfo.ParameterType);
-		if (!@as)
+		var accepted = !typeof(T).IsAssignableFrom(parameterInfo.ParameterType);
+		if (!accepted)
 		{
 			_log.This(() => "Rejected because " + parameterInfo.ParameterType.GetFriendlyName() +
 					" is inherited from type " + typeof(T).GetFriendlyName())
 				.Trace();
 		}
 
-		return @as;
+		return accepted;
 	}
 }

@@ -26,14 +26,14 @@ public class NoParametersOfType<T> : IParameterFilter
 	{
 		// This is exact equality, so subtypes pass: with T as object, a string parameter is
 		// accepted and only an object parameter fails.
-		var @as = typeof(T) != parameterInfo.ParameterType;
-		if (!@as)
+		var accepted = typeof(T) != parameterInfo.ParameterType;
+		if (!accepted)
 		{
 			_log.This(() =>
 					"Rejected because " + parameterInfo.ParameterType.GetFriendlyName() + " is of type " + typeof(T).GetFriendlyName())
 				.Trace();
 		}
 
-		return @as;
+		return accepted;
 	}
 }

@@ -24,13 +24,13 @@ public class NoValueTypeParameters : IParameterFilter
 
 	public bool IsAcceptable(ParameterInfo parameterInfo)
 	{
-		var @as = !parameterInfo.ParameterType.IsValueType;
-		if (!@as)
+		var accepted = !parameterInfo.ParameterType.IsValueType;
+		if (!accepted)
 		{
 			_log.This(() => "Rejected due to valuetype: " + parameterInfo.ParameterType.GetFriendlyName())
 				.Trace();
 		}
 
-		return @as;
+		return accepted;
 	}
 }

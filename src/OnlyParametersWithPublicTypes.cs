@@ -26,12 +26,12 @@ public class OnlyParametersWithPublicTypes : IParameterFilter
 	{
 		// Type.IsPublic is false for nested types even when they are declared public, so a
 		// parameter of a nested public class is rejected as well.
-		var @as = parameterInfo.ParameterType.IsPublic;
-		if (!@as)
+		var accepted = parameterInfo.ParameterType.IsPublic;
+		if (!accepted)
 		{
 			_log.This(() => "Rejected because " + parameterInfo.ParameterType.GetFriendlyName() + " is not public").Trace();
 		}
 
-		return @as;
+		return accepted;
 	}
 }

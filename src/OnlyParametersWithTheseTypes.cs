@@ -29,12 +29,12 @@ public class OnlyParametersWithTheseTypes : IParameterFilter
 		var type = parameterInfo.ParameterType;
 		// Open generic definitions also count: IRepository<Order> passes if either
 		// IRepository<Order> itself or IRepository<> is in the collection.
-		var @as = _types.Contains(type) || type.IsGenericType && _types.Contains(type.GetGenericTypeDefinition());
-		if (!@as)
+		var accepted = _types.Contains(type) || type.IsGenericType && _types.Contains(type.GetGenericTypeDefinition());
+		if (!accepted)
 		{
 			_log.This(() => "Rejected because " + type.GetFriendlyName() + " is not one of these specied types").Trace();
 		}
 
-		return @as;
+		return accepted;
 	}
 }

@@ -45,9 +45,9 @@ public class SelectConstructorWithTheMostParametersWithParameterFilters : IConst
 		{
 			return toTry();
 		}
-		catch (Exception @as)
+		catch (Exception exception)
 		{
-			orElse(@as);
+			orElse(exception);
 			// A bare throw keeps the original stack trace when orElse returns without throwing.
 			throw;
 		}
