@@ -26,23 +26,23 @@ public static class RegisterFactoryExtentions {
         // its descriptor count can be checked and the groups can be enumerated twice below.
         var groupByServices = serviceCollection
             .GroupBy(descriptor => descriptor.ServiceType)
-            .Select (serviceDescriptorgroup => (ServiceType: serviceDescriptorgroup.Key, ServiceDescriptors: serviceDescriptorgroup.ToArray()))
+            .Select (serviceDescriptorGroup => (ServiceType: serviceDescriptorGroup.Key, ServiceDescriptors: serviceDescriptorGroup.ToArray()))
             .ToArray();
 
         // These are the types the constructor selector treats as resolvable: every registered
         // service type, IEnumerable<T> for each of them, as every group yields a collection
         // registration, and IServiceProvider. Union drops duplicates, so an IServiceProvider
         // already in the collection appears once.
-        var collectionTypes = groupByServices.Select(group => group.ServiceType).
+        var resolvableTypes = groupByServices.Select(group => group.ServiceType).
             Union(groupByServices.Select(group => typeof(IEnumerable<>).MakeGenericType(group.ServiceType))).
             Union(new [] { typeof(IServiceProvider) }).
             ToArray();
-        var constructorSelector = new SelectConstructorBootstrap(collectionTypes, log);
+        var constructorSelector = new SelectConstructorBootstrap(resolvableTypes, log);
 
         // IsSupported filters out open generic definitions, and With applies the trace logger from
         // Log to each remaining registration.
         var serviceRegistrations = groupByServices
-            .SelectMany(serviceDescriptorgroup => ConvertToServiceRegistrations(serviceDescriptorgroup.ServiceType, serviceDescriptorgroup.ServiceDescriptors, httpContextAccessor, constructorSelector, log))
+            .SelectMany(serviceDescriptorGroup => ConvertToServiceRegistrations(serviceDescriptorGroup.ServiceType, serviceDescriptorGroup.ServiceDescriptors, httpContextAccessor, constructorSelector, log))
             .Where (x => x.IsSupported)
             .Select(x => x.With(Log(log)))
             .ToArray();
