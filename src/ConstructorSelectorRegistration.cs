@@ -81,24 +81,24 @@ public class ConstructorSelectorRegistration: IServiceRegistration
   {
     // The selector runs inside the strategy with the type handed over at resolve time, not once at
     // registration, so each strategy call selects and invokes a constructor afresh.
-    tuple.Item2.Register()
-                     .Redirect(tuple.Item1.ServiceType)
+    tuple.scopedRegister.Register()
+                     .Redirect(tuple.serviceDescriptor.ServiceType)
                      .WithStrategy
-                       (tuple.Item1.ImplementationType
+                       (tuple.serviceDescriptor.ImplementationType
                           , (container, type)
                               => RegistrationLog.LogCall<object>("Selected Constructor registered for servicetype used",
-                                                                 InvokeConstructor(container, tuple.Item3.Select(type)),
-                                                                 tuple.Item4));
+                                                                 InvokeConstructor(container, tuple.constructorSelector.Select(type)),
+                                                                 tuple.log));
     // A second entry keyed by the implementation type lets consumers ask for the concrete class
     // too, built the same way.
-    tuple.Item2.Register()
-                     .Redirect(tuple.Item1.ImplementationType)
+    tuple.scopedRegister.Register()
+                     .Redirect(tuple.serviceDescriptor.ImplementationType)
                      .WithStrategy
-                       (tuple.Item1.ImplementationType
+                       (tuple.serviceDescriptor.ImplementationType
                           , (container, type)
                               => RegistrationLog.LogCall<object>("Selected Constructor registered for implementation used",
-                                                                 InvokeConstructor(container, tuple.Item3.Select(type)),
-                                                                 tuple.Item4));
+                                                                 InvokeConstructor(container, tuple.constructorSelector.Select(type)),
+                                                                 tuple.log));
   }
 
   private static Tuple<ServiceDescriptor, IScopedRegister, ConstructorInfo> SelectConstructor(
