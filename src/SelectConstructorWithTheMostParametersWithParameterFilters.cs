@@ -55,9 +55,8 @@ public class SelectConstructorWithTheMostParametersWithParameterFilters : IConst
 
 	private void LogTry((ConstructorInfo constructor, ParameterInfo[] parameterInfos) arg)
 	{
-		var constructor = arg.constructor;
 		// Parameter types are read again from the constructor, not from the paired array, so both
 		// give the same list.
-		_log.This(() => $"Trying {constructor.DeclaringType?.GetFriendlyName()}.ctor({constructor.GetParameters().Select(pi => pi.ParameterType.GetFriendlyName()).Join(", ")})").Trace();
+		_log.This(() => $"Trying {arg.constructor.DeclaringType?.GetFriendlyName()}.ctor({arg.constructor.GetParameters().Select(pi => pi.ParameterType.GetFriendlyName()).Join(", ")})").Trace();
 	}
 }
