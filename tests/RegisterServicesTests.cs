@@ -1,5 +1,5 @@
 /*
- * One short test a job of the library, each joined as a caller does: a ServiceCollection,
+ * Each kind of registration the library makes, joined as a caller does: a ServiceCollection,
  * RegisterServices, RegisterContainer, RegisterServiceProvider and the caller's ILog, then the
  * built container.
  */
@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Lantenix.Common.Ioc.AspNetCore.Tests;
 
-public class JobTests
+public class RegisterServicesTests
 {
     private readonly HttpContextAccessor _accessor = new();
     private readonly StringWriter _trace = new();
