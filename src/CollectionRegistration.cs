@@ -22,7 +22,7 @@ public class CollectionRegistration : IServiceRegistration
     /// Field width for the member kind label in debug lines; a positive width right-aligns, so
     /// "Type" gets 11 leading spaces to fill 15 characters.
     /// </summary>
-    private const int _indentChilds = 15;
+    private const int _memberLabelWidth = 15;
 
     private readonly Type _serviceType;
     private readonly IReadOnlyCollection<ServiceDescriptor> _serviceDescriptors;
@@ -85,7 +85,7 @@ public class CollectionRegistration : IServiceRegistration
         // Checks follow the same order as GetInstanceCreator: factory, then type, then instance.
         if (serviceDescriptor.ImplementationFactory != null)
         {
-            return $"{serviceDescriptor.Lifetime,10} - {"Strategy",_indentChilds}> {serviceDescriptor.ImplementationFactory}";
+            return $"{serviceDescriptor.Lifetime,10} - {"Strategy",_memberLabelWidth}> {serviceDescriptor.ImplementationFactory}";
         }
 
 
@@ -100,20 +100,20 @@ public class CollectionRegistration : IServiceRegistration
                 {
                     var selectedConstructor = _constructorSelector.Select(serviceDescriptor.ImplementationType);
 
-                    return $"{serviceDescriptor.Lifetime,10} - {"MultiConstructor",_indentChilds}> {serviceDescriptor.ImplementationType.GetFriendlyName()}.ctor({selectedConstructor.GetParameters().Select(pi => pi.ParameterType.GetFriendlyName()).Join(", ")})";
+                    return $"{serviceDescriptor.Lifetime,10} - {"MultiConstructor",_memberLabelWidth}> {serviceDescriptor.ImplementationType.GetFriendlyName()}.ctor({selectedConstructor.GetParameters().Select(pi => pi.ParameterType.GetFriendlyName()).Join(", ")})";
                 }
                 catch (InvalidOperationException)
                 {
-                    return $"{serviceDescriptor.Lifetime,10} - {"MultiConstructor",_indentChilds}> {serviceDescriptor.ImplementationType.GetFriendlyName()}.ctor(«unknown parameters»)";
+                    return $"{serviceDescriptor.Lifetime,10} - {"MultiConstructor",_memberLabelWidth}> {serviceDescriptor.ImplementationType.GetFriendlyName()}.ctor(«unknown parameters»)";
                 }
             }
 
-            return $"{serviceDescriptor.Lifetime,10} - {"Type",_indentChilds}> {serviceDescriptor.ImplementationType.GetFriendlyName()}";
+            return $"{serviceDescriptor.Lifetime,10} - {"Type",_memberLabelWidth}> {serviceDescriptor.ImplementationType.GetFriendlyName()}";
         }
 
         if (serviceDescriptor.ImplementationInstance != null)
         {
-            return $"{serviceDescriptor.Lifetime,10} - {"Instance",_indentChilds}> {serviceDescriptor.ImplementationInstance.GetType().GetFriendlyName()}";
+            return $"{serviceDescriptor.Lifetime,10} - {"Instance",_memberLabelWidth}> {serviceDescriptor.ImplementationInstance.GetType().GetFriendlyName()}";
         }
 
         return "«unknown»";
